@@ -14,8 +14,8 @@ namespace SampleApp4
             AppDomain appDomainA = AppDomain.CreateDomain("Domain for object A");
             AppDomain appDomainB = AppDomain.CreateDomain("Domain for object B");
 
-            TestIface.IA refA = appDomainA.CreateInstanceAndUnwrap("TestLib", "TestLib.A") as TestIface.IA;
-            TestIface.IB refB = appDomainB.CreateInstanceAndUnwrap("TestLib", "TestLib.B") as TestIface.IB;
+            TestIface.IA refA = appDomainA.CreateInstanceAndUnwrap("TestLib", "TestLib.PingResponder") as TestIface.IA;
+            TestIface.IB refB = appDomainB.CreateInstanceAndUnwrap("TestLib", "TestLib.PongResponder") as TestIface.IB;
 
             if (refA != null && refB != null)
             {

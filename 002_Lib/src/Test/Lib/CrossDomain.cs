@@ -1,8 +1,9 @@
 using System;
+using TestIface;
 
 namespace TestLib
 {
-    public class PrettyPrinter : MarshalByRefObject
+    public class PrettyPrinter : MarshalByRefObject, IPrettyPrinter
     {
         public void Print(string text)
         {
@@ -10,7 +11,7 @@ namespace TestLib
         }
     }
 
-    public class PongResponder : MarshalByRefObject
+    public class PongResponder : MarshalByRefObject, IB
     {
         public PongResponder() {}
 
@@ -20,7 +21,7 @@ namespace TestLib
         }
     }
 
-    public class PingResponder : MarshalByRefObject
+    public class PingResponder : MarshalByRefObject, IA
     {
         public PingResponder() {}
 
@@ -30,7 +31,7 @@ namespace TestLib
         }
     }
     
-    public class BuggyBits : MarshalByRefObject
+    public class BuggyBits : MarshalByRefObject, IBuggyBits
     {
         public BuggyBits() {}
         public void Crash() 
