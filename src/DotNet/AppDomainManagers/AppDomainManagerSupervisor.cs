@@ -79,7 +79,6 @@ namespace AppDomainManagers
                 return;
             }
 
-            AppDomain appDomain = AppDomain.CurrentDomain;
             AppDomainSetup setup = new AppDomainSetup();
             setup.PrivateBinPathProbe = "*";
 
@@ -88,20 +87,19 @@ namespace AppDomainManagers
             string privatePlugins = Path.Combine(applicationBase, "plugins");
 
             setup.ApplicationBase = applicationBase;
-            setup.PrivateBinPath = appDomain.BaseDirectory + ";" + privatePlugins + ";" + privateBin;
+            setup.PrivateBinPath = AppDomain.CurrentDomain.BaseDirectory + ";" + privatePlugins + ";" + privateBin;
 
-            AppDomain appDomain1 = AppDomain.CreateDomain(friendlyName, null, setup);
-            AppDomainManager localDomainManager = appDomain1.DomainManager;
+            AppDomain appDomain = AppDomain.CreateDomain(friendlyName, null, setup);
 
             Trace("Run");
             try
             {
-                int exitCode = appDomain1.ExecuteAssembly(assemblyFilename);
+                int exitCode = appDomain.ExecuteAssembly(assemblyFilename);
 
                 Trace(string.Format("ExitCode={0}", exitCode));
                 Trace("Executed Run");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 string message = string.Format("Unhandled Exception in {0}", Path.GetFileNameWithoutExtension(assemblyFilename));
                 Trace(message);
@@ -109,7 +107,7 @@ namespace AppDomainManagers
             }
             finally
             {
-                AppDomain.Unload(appDomain1);
+                AppDomain.Unload(appDomain);
             }
         }
     }
