@@ -71,7 +71,7 @@ namespace AppDomainManagers
 
                 System.Diagnostics.Trace.WriteLine(string.Format("ExitCode={0}", exitCode));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 string message = string.Format("Unhandled Exception in {0}", Path.GetFileNameWithoutExtension(assemblyFilename));
                 Trace(message);

@@ -113,7 +113,6 @@ namespace AppDomainManagers
 
             AppDomain appDomain = AppDomain.CreateDomain(friendlyName);
             appDomain.UnhandledException += AppDomainUnhandledException;
-            AppDomainManager localDomainManager = appDomain.DomainManager;
 
             try
             {
@@ -121,7 +120,7 @@ namespace AppDomainManagers
 
                 System.Diagnostics.Trace.WriteLine(string.Format("ExitCode={0}", exitCode));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 string message = string.Format("Unhandled Exception in {0}", Path.GetFileNameWithoutExtension(assemblyFilename));
                 Trace(message);

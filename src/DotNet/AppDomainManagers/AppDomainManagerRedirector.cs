@@ -78,7 +78,6 @@ namespace AppDomainManagers
             setup.PrivateBinPath = privatePlugins + ";" + privateBin;
 
             AppDomain appDomain = AppDomain.CreateDomain(friendlyName, null, setup);
-            AppDomainManager localDomainManager = appDomain.DomainManager;
 
             try {
                 int exitCode = appDomain.ExecuteAssembly(assemblyFilename);
@@ -86,7 +85,7 @@ namespace AppDomainManagers
                 System.Diagnostics.Trace.WriteLine(string.Format("ExitCode={0}", exitCode));
                 System.Diagnostics.Trace.WriteLine("Executed Run");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 System.Diagnostics.Trace.WriteLine(string.Format("Unhandled Exception in {0}", Path.GetFileNameWithoutExtension(assemblyFilename)));
             }
