@@ -15,12 +15,12 @@ namespace SampleApp3
       Console.WriteLine("Creating AppDomain");
       System.AppDomain newAppDomain = System.AppDomain.CreateDomain("Domain.BuggyBits");
 
-      TestIface.IBuggyBits muck = newAppDomain.CreateInstanceAndUnwrap("TestLib", "TestLib.BuggyBits") as TestIface.IBuggyBits;
-      if (muck != null)
+      TestIface.IBuggyBits buggyBits = newAppDomain.CreateInstanceAndUnwrap("TestLib", "TestLib.BuggyBits") as TestIface.IBuggyBits;
+      if (buggyBits != null)
       {
         Console.WriteLine("Created type TestLib.BuggyBits inside new AppDomain");
         Console.WriteLine("Calling TestLib.BuggyBits.Crash()");
-        muck.Crash();
+        buggyBits.Crash();
       }
       else
       {
